@@ -190,7 +190,7 @@ namespace PRB_Downloader
         {
             // With no saved port, the list is "Auto Search" plus the live ports. With one, the
             // saved port comes first.
-            if (User_des.Read("User_Com") == "")
+            if (string.IsNullOrEmpty(User_des.Read("User_Com")))
             {                
                 cmb_com.Items.Clear();
                 cmb_com.Items.Add("Auto Search");

@@ -144,7 +144,6 @@ namespace PrbDownloader.Tests
             Open();
             ComboBox box = Find<ComboBox>("cmb_com");
             MethodInfo onClick = typeof(Control).GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic);
-            settings.Write("User_Com", "");
             onClick.Invoke(box, new object[] { EventArgs.Empty });
             Assert.Equal(new[] { "Auto Search", "/dev/ttyUSB0" }, box.Items.Cast<string>());
             settings.Write("User_Com", "/dev/ttyACM7");
