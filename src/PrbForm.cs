@@ -43,8 +43,8 @@ namespace PRB_Downloader
         public SerialPort SD_Com;
 
         /// <summary>
-        /// _status, once set by Ping, stays true until onFinish or the connection error path clears
-        /// it, so one good reply marks later pings as found too.
+        /// _status, once set by Ping, stays true until onFinish or an error path clears it, so one
+        /// good reply marks the port's later pings as found too.
         /// </summary>
         private bool _status = false, _btmp = false, finish = false;
         bool Incomplete = false, _Incomplete = false;
@@ -54,8 +54,8 @@ namespace PRB_Downloader
         private byte _inp;
         private byte Try_Num = 2;
         /// <summary>
-        /// _cnt is the number of loaded data bytes and _P_num is _cnt / 256. While _cnt is not
-        /// zero, _Start skips reading the file again.
+        /// _cnt is the number of loaded data bytes and _P_num is _cnt / 256. _Start clears _cnt, so
+        /// every start reads the file again.
         /// </summary>
         private int _cnt, _kk, P_num, _P_num, _num;
         private byte state;
@@ -311,6 +311,11 @@ namespace PRB_Downloader
                             _PSR.Close();
                             _PSR = null;
                         }
+                        if (_PSW != null)
+                        {
+                            _PSW.Close();
+                            _PSW = null;
+                        }
                     }
                 }
                 catch (Exception e)
@@ -409,6 +414,13 @@ namespace PRB_Downloader
                 cmb_com.Text = "Auto Search";
                 // A failed open clears the saved port, so the next run goes back to auto search.
                 User_des.Write("User_Com", "");
+                // Also after a port lost during the download, the port is closed, the button freed
+                // and the failure reported, so the next run can start.
+                SD_Com.Close();
+                btn_Dwonload.Text = "Download";
+                btn_Dwonload.Enabled = true;
+                User_des.Write("Status", "20");
+                _status = false; _btmp = false;
                 System.Console.Beep();
             }
         }
@@ -504,7 +516,7 @@ namespace PRB_Downloader
                         }
                         catch
                         {
-                            state = 3;
+                            state = 0;
                         }
                     }
                     // state 4: send page count
@@ -527,13 +539,16 @@ namespace PRB_Downloader
                             state = 5;
                         }
                     }
+                    // Any other reply sends the handshake back to sync.
+                    else if (state == 4)
+                        state = 0;
                     // state 5: read 0x3f
                     if (state == 5)
                     {
                         byte[] _inck = new byte[7];
                         SD_Com.ReadTimeout = 1000;
-                        // Reads up to 7 bytes and looks for 0x3f among them. A timeout sends the
-                        // handshake back to sync.
+                        // Reads up to 7 bytes and looks for 0x3f among them. A timeout before 0x3f
+                        // sends the handshake back to sync.
                         for (int i = 0; i < 7; i++)
                         {
                             try
@@ -550,7 +565,8 @@ namespace PRB_Downloader
                             }
                             catch
                             {
-                                state = 0;
+                                if (state != 6)
+                                    state = 0;
                                 break;
                             }
                         }
@@ -647,9 +663,8 @@ namespace PRB_Downloader
                                     break;
                                 }
                                 // 0x7e after the last page confirms success, and the host answers
-                                // with two 0xFF bytes. Any other reply just moves to the next
-                                // page. After the last page, that leaves the loop without setting
-                                // finish, and the outer loop starts again from state 6.
+                                // with two 0xFF bytes. Any other reply moves to the next page, and
+                                // after the last page it ends the download as failed.
                                 if (_inp == 0x7e && P_num == _P_num) // 2 times for download Confirmation
                                 {
                                     _data[9] = 0xff;
@@ -664,6 +679,7 @@ namespace PRB_Downloader
                                     P_num++;
                                 }
                             }
+                            Incomplete = !finish;
                             if (Incomplete) { break; }
                         }
                         catch
@@ -777,6 +793,7 @@ namespace PRB_Downloader
             cmb_com.Items.Add("Auto Search");
             cmb_com.Items.AddRange(SerialPort.GetPortNames());
 
+            _cnt = 0;
             if (Lb_Address.Text != "")
             {
                 Open_filehex();

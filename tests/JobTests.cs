@@ -2,6 +2,7 @@ using HexInIt;
 using Microsoft.Win32;
 using PRB_Downloader;
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.IO.Ports;
 using System.Linq;
@@ -24,8 +25,10 @@ namespace PrbDownloader.Tests
         private readonly ModifyRegistry settings = new ModifyRegistry();
         private readonly string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
         private readonly string boardImage = Environment.GetEnvironmentVariable("BOARD_IMAGE");
+        private readonly string boardPort = Environment.GetEnvironmentVariable("BOARD_PORT");
         private readonly byte[] data = Enumerable.Range(0, 1000).Select(i => (byte)(i * 7 + 3)).ToArray();
         private PrbForm form;
+        private Process socat;
 
         public JobTests()
         {
@@ -39,6 +42,9 @@ namespace PrbDownloader.Tests
         public void Dispose()
         {
             form?.Dispose();
+            if (socat != null && !socat.HasExited)
+                socat.Kill();
+            Link(boardPort);
             Directory.Delete(folder, true);
         }
 
@@ -56,7 +62,51 @@ namespace PrbDownloader.Tests
 
         private void Click(string name)
         {
-            Find<Button>(name).PerformClick();
+            // A click that never returns ends the run as failed.
+            using (new System.Threading.Timer(_ => Environment.FailFast(name + " hangs"), null, 60000, Timeout.Infinite))
+                Find<Button>(name).PerformClick();
+        }
+
+        private static void Link(string port)
+        {
+            Process.Start("ln", "-sfn " + port + " /dev/ttyUSB0").WaitForExit();
+        }
+
+        /// <summary>
+        /// Starts a board of the test's own on a new pseudo-terminal pair and returns the host's end.
+        /// Like a board in its boot loader it sends 0x39 until the host echoes one, then plays on;
+        /// with no play the port stays silent.
+        /// </summary>
+        private string Plug(Action<SerialPort> play)
+        {
+            string host = Path.Combine(folder, Path.GetRandomFileName()), board = host + "-board";
+            socat = Process.Start("socat", "pty,raw,echo=0,link=" + host + " pty,raw,echo=0,link=" + board);
+            while (!File.Exists(host) || !File.Exists(board))
+                Thread.Sleep(50);
+            SerialPort port = new SerialPort(board, 115200) { ReadTimeout = 20 };
+            port.Open();
+            new Thread(() =>
+            {
+                try
+                {
+                    while (play != null)
+                    {
+                        try
+                        {
+                            if (port.ReadByte() == 0x39)
+                                break;
+                        }
+                        catch (TimeoutException)
+                        {
+                            port.Write(new byte[] { 0x39 }, 0, 1);
+                        }
+                    }
+                    port.ReadTimeout = 3000;
+                    play?.Invoke(port);
+                }
+                catch (Exception) { }
+            }) { IsBackground = true }.Start();
+            return host;
         }
 
         private string Status()
@@ -164,6 +214,58 @@ namespace PrbDownloader.Tests
             Assert.Equal(Flashed(data), File.ReadAllBytes(boardImage));
         }
 
+        /// <summary>
+        /// The board answers the host's echo with replies[0], its 0x55 with replies[1], the page
+        /// count with replies[2] and each page with the next reply (or, when answersEveryPage, with
+        /// the last one again), and then says nothing more.
+        /// </summary>
+        [Theory]
+        [InlineData("Downloaded Successfully", false, new byte[] { 0x55, 0x5e, 0x3f, 1, 1, 1, 0x7e })]
+        [InlineData("Download Failed!", false, new byte[] { 0x55 })]
+        [InlineData("Download Failed!", false, new byte[] { 0x55, 0x41 })]
+        [InlineData("Download Failed!", true, new byte[] { 0x55, 0x5e, 0x3f, 1 })]
+        public void Download_EndsAsTheBoardsAnswersSay(string result, bool answersEveryPage, byte[] replies)
+        {
+            settings.Write("User_address", WriteHex("firmware.hex", data));
+            settings.Write("User_Com", Plug(port =>
+            {
+                for (int step = 0; step < replies.Length || answersEveryPage; step++)
+                {
+                    if (step == 1)
+                        while (port.ReadByte() != 0x55) { }
+                    else if (step == 2)
+                        port.ReadByte();
+                    else if (step > 2)
+                        for (int i = 0; i < 259; i++)
+                            port.ReadByte();
+                    port.Write(replies, Math.Min(step, replies.Length - 1), 1);
+                }
+            }));
+            Open();
+            Click("btn_Dwonload");
+            Assert.Equal(result, Status());
+            Assert.Equal(result == "Download Failed!" ? "20" : "10", settings.Read("Status"));
+        }
+
+        [Fact]
+        public void AutoSearch_AfterTheBoardIsUnpluggedMidway_FreesThePort_AndFindsOnlyABoardThatAnswers()
+        {
+            settings.Write("User_address", WriteHex("firmware.hex", data));
+            Link(Plug(port => socat.Kill()));
+            Open();
+            Click("btn_Dwonload");
+            Assert.Equal("Download", Find<Button>("btn_Dwonload").Text);
+            Assert.Equal("20", settings.Read("Status"));
+
+            Link(Plug(null));
+            Click("btn_Dwonload");
+            Assert.Equal("No PRBs found!", Status());
+
+            Link(boardPort);
+            Click("btn_Dwonload");
+            Assert.Equal("Downloaded Successfully", Status());
+        }
+
         [Fact]
         public void Encrypt_WritesAnEncryptedPrbhexBesideTheHexC_AndFlashesNothing()
         {
@@ -256,6 +358,11 @@ namespace PrbDownloader.Tests
             Assert.Equal(Assert.ThrowsAny<Exception>(() => new SerialPort("/dev/ttyUSB9").Open()).Message, Status());
             Assert.Equal("", settings.Read("User_Com"));
             Assert.Equal("Auto Search", box.Text);
+
+            byte[] other = data.Reverse().ToArray();
+            Find<TextBox>("Lb_Address").Text = WriteHex("other.hex", other);
+            Click("btn_Dwonload");
+            Assert.Equal(Flashed(other), File.ReadAllBytes(boardImage));
 
             box.SelectedIndex = 0;
             box.SelectedIndex = -1;
