@@ -29,7 +29,7 @@ namespace PRB_Downloader
         private void InitializeComponent()
         {
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(PrbForm));
-            btn_Dwonload = new System.Windows.Forms.Button();
+            btn_Download = new System.Windows.Forms.Button();
             groupBox2 = new System.Windows.Forms.GroupBox();
             buttonDefault = new System.Windows.Forms.Button();
             button1 = new System.Windows.Forms.Button();
@@ -37,7 +37,7 @@ namespace PRB_Downloader
             groupBox1 = new System.Windows.Forms.GroupBox();
             label1 = new System.Windows.Forms.Label();
             label2 = new System.Windows.Forms.Label();
-            cmb_buadrate = new System.Windows.Forms.ComboBox();
+            cmb_baudrate = new System.Windows.Forms.ComboBox();
             cmb_com = new System.Windows.Forms.ComboBox();
             groupBox4 = new System.Windows.Forms.GroupBox();
             tb_status = new System.Windows.Forms.TextBox();
@@ -51,24 +51,24 @@ namespace PRB_Downloader
             ((System.ComponentModel.ISupportInitialize)(pictureBox1)).BeginInit();
             SuspendLayout();
             // 
-            // btn_Dwonload
+            // btn_Download
             // 
-            btn_Dwonload.BackColor = System.Drawing.Color.FromArgb(254, 56, 0);
-            btn_Dwonload.CausesValidation = false;
-            btn_Dwonload.Cursor = System.Windows.Forms.Cursors.Default;
-            btn_Dwonload.FlatAppearance.BorderColor = System.Drawing.Color.FromArgb(254, 56, 0);
-            btn_Dwonload.FlatAppearance.BorderSize = 0;
-            btn_Dwonload.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
-            btn_Dwonload.Font = new System.Drawing.Font("Calibri", 10.25F, System.Drawing.FontStyle.Bold);
-            btn_Dwonload.ForeColor = System.Drawing.SystemColors.HighlightText;
-            btn_Dwonload.Location = new System.Drawing.Point(9, 19);
-            btn_Dwonload.Name = "btn_Dwonload";
-            btn_Dwonload.Size = new System.Drawing.Size(251, 24);
-            btn_Dwonload.TabIndex = 1;
-            btn_Dwonload.Text = "Download";
-            btn_Dwonload.UseMnemonic = false;
-            btn_Dwonload.UseVisualStyleBackColor = false;
-            btn_Dwonload.Click += new System.EventHandler(this.btn_Dwonload_Click);
+            btn_Download.BackColor = System.Drawing.Color.FromArgb(254, 56, 0);
+            btn_Download.CausesValidation = false;
+            btn_Download.Cursor = System.Windows.Forms.Cursors.Default;
+            btn_Download.FlatAppearance.BorderColor = System.Drawing.Color.FromArgb(254, 56, 0);
+            btn_Download.FlatAppearance.BorderSize = 0;
+            btn_Download.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
+            btn_Download.Font = new System.Drawing.Font("Calibri", 10.25F, System.Drawing.FontStyle.Bold);
+            btn_Download.ForeColor = System.Drawing.SystemColors.HighlightText;
+            btn_Download.Location = new System.Drawing.Point(9, 19);
+            btn_Download.Name = "btn_Download";
+            btn_Download.Size = new System.Drawing.Size(251, 24);
+            btn_Download.TabIndex = 1;
+            btn_Download.Text = "Download";
+            btn_Download.UseMnemonic = false;
+            btn_Download.UseVisualStyleBackColor = false;
+            btn_Download.Click += new System.EventHandler(this.btn_Download_Click);
             // 
             // groupBox2
             // 
@@ -133,7 +133,7 @@ namespace PRB_Downloader
             groupBox1.BackColor = System.Drawing.Color.Transparent;
             groupBox1.Controls.Add(label1);
             groupBox1.Controls.Add(label2);
-            groupBox1.Controls.Add(cmb_buadrate);
+            groupBox1.Controls.Add(cmb_baudrate);
             groupBox1.Controls.Add(cmb_com);
             groupBox1.Location = new System.Drawing.Point(11, 68);
             groupBox1.Name = "groupBox1";
@@ -162,18 +162,18 @@ namespace PRB_Downloader
             label2.TabIndex = 0;
             label2.Text = "Baud rate:";
             // 
-            // cmb_buadrate
+            // cmb_baudrate
             // 
-            cmb_buadrate.Enabled = false;
-            cmb_buadrate.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
-            cmb_buadrate.Font = new System.Drawing.Font("Microsoft Sans Serif", 9.5F);
-            cmb_buadrate.FormattingEnabled = true;
-            cmb_buadrate.Items.AddRange(new object[] { "9600", "38400", "57600", "1000000", "115200", "500000" });
-            cmb_buadrate.Location = new System.Drawing.Point(86, 52);
-            cmb_buadrate.Name = "cmb_buadrate";
-            cmb_buadrate.Size = new System.Drawing.Size(98, 24);
-            cmb_buadrate.TabIndex = 2;
-            cmb_buadrate.Text = "115200";
+            cmb_baudrate.Enabled = false;
+            cmb_baudrate.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
+            cmb_baudrate.Font = new System.Drawing.Font("Microsoft Sans Serif", 9.5F);
+            cmb_baudrate.FormattingEnabled = true;
+            cmb_baudrate.Items.AddRange(new object[] { "9600", "38400", "57600", "1000000", "115200", "500000" });
+            cmb_baudrate.Location = new System.Drawing.Point(86, 52);
+            cmb_baudrate.Name = "cmb_baudrate";
+            cmb_baudrate.Size = new System.Drawing.Size(98, 24);
+            cmb_baudrate.TabIndex = 2;
+            cmb_baudrate.Text = "115200";
             // 
             // cmb_com
             // 
@@ -193,7 +193,7 @@ namespace PRB_Downloader
             // 
             groupBox4.BackColor = System.Drawing.Color.Transparent;
             groupBox4.Controls.Add(tb_status);
-            groupBox4.Controls.Add(btn_Dwonload);
+            groupBox4.Controls.Add(btn_Download);
             groupBox4.Location = new System.Drawing.Point(210, 68);
             groupBox4.Name = "groupBox4";
             groupBox4.Size = new System.Drawing.Size(269, 85);
@@ -269,7 +269,7 @@ namespace PRB_Downloader
             // 
             // PrbForm
             // 
-            AcceptButton = btn_Dwonload;
+            AcceptButton = btn_Download;
             AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
             AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             BackColor = System.Drawing.Color.CornflowerBlue;
@@ -300,14 +300,14 @@ namespace PRB_Downloader
         }
 
         #endregion
-        private System.Windows.Forms.Button btn_Dwonload;
+        private System.Windows.Forms.Button btn_Download;
         private System.Windows.Forms.GroupBox groupBox2;
         private System.Windows.Forms.Button button1;
         private System.Windows.Forms.TextBox Lb_Address;
         private System.Windows.Forms.GroupBox groupBox1;
         private System.Windows.Forms.Label label1;
         private System.Windows.Forms.Label label2;
-        private System.Windows.Forms.ComboBox cmb_buadrate;
+        private System.Windows.Forms.ComboBox cmb_baudrate;
         private System.Windows.Forms.ComboBox cmb_com;
         private System.Windows.Forms.GroupBox groupBox4;
         private System.Windows.Forms.PictureBox pictureBox1;

@@ -205,7 +205,7 @@ namespace PRB_Downloader
             }
         }
 
-        private void btn_Dwonload_Click(object sender, EventArgs e)
+        private void btn_Download_Click(object sender, EventArgs e)
         {
             downloadStartedByPRCLAB = false;
             _Start();
@@ -400,7 +400,7 @@ namespace PRB_Downloader
                 SD_Com.DtrEnable = true;
                 tb_status.BackColor = System.Drawing.Color.DeepSkyBlue;
                 tb_status.Text = "Port Opened";
-                btn_Dwonload.Text = "Close Port";
+                btn_Download.Text = "Close Port";
                 SD_Com.DtrEnable = false;
                 Thread.Sleep(100);
                 SD_Com.DtrEnable = true;
@@ -417,8 +417,8 @@ namespace PRB_Downloader
                 // Also after a port lost during the download, the port is closed, the button freed
                 // and the failure reported, so the next run can start.
                 SD_Com.Close();
-                btn_Dwonload.Text = "Download";
-                btn_Dwonload.Enabled = true;
+                btn_Download.Text = "Download";
+                btn_Download.Enabled = true;
                 User_des.Write("Status", "20");
                 _status = false; _btmp = false;
                 System.Console.Beep();
@@ -439,7 +439,7 @@ namespace PRB_Downloader
                 // cmb_com.Text was set to the opened port, so a successful open remembers it for
                 // next time.
                 User_des.Write("User_Com", cmb_com.Text);
-                btn_Dwonload.Enabled = false;
+                btn_Download.Enabled = false;
                 progressBar1.Step = 1;
                 // Value is set to page numbers 0 to _P_num, so Maximum equals the last page
                 // number.
@@ -697,7 +697,7 @@ namespace PRB_Downloader
                 onFinish();
                 
             }
-            btn_Dwonload.Enabled = true;
+            btn_Download.Enabled = true;
         }
 
         /// <summary>
@@ -806,7 +806,7 @@ namespace PRB_Downloader
                 {
                     // The button reads "Close Port" while a download is under way. That blocks a
                     // second start, including one requested by the companion tool.
-                    if (btn_Dwonload.Text == "Download")
+                    if (btn_Download.Text == "Download")
                     {
                         if (cmb_com.Text == "Auto Search")
                         {
@@ -905,7 +905,7 @@ namespace PRB_Downloader
                                 SD_Com.Close();
                                 SD_Com = null;
 
-                                btn_Dwonload.Text = "Download";
+                                btn_Download.Text = "Download";
                             }
 
                         }
@@ -976,7 +976,7 @@ namespace PRB_Downloader
                     SD_Com.Close();
                     SD_Com = null;
                 }
-                btn_Dwonload.Text = "Download";
+                btn_Download.Text = "Download";
             }
             if (Incomplete)
             {
@@ -998,7 +998,7 @@ namespace PRB_Downloader
             }
             _numOfRetries = 0;
             state = 0;
-            btn_Dwonload.Enabled = true;
+            btn_Download.Enabled = true;
         }
     }
 }

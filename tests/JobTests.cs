@@ -207,7 +207,7 @@ namespace PrbDownloader.Tests
             settings.Write("User_address", WriteHex("firmware.hex", data));
             Open();
             Assert.Equal("Auto Search", Find<ComboBox>("cmb_com").Text);
-            Click("btn_Dwonload");
+            Click("btn_Download");
             Assert.Equal("Downloaded Successfully", Status());
             Assert.Equal("10", settings.Read("Status"));
             Assert.Equal("/dev/ttyUSB0", settings.Read("User_Com"));
@@ -242,7 +242,7 @@ namespace PrbDownloader.Tests
                 }
             }));
             Open();
-            Click("btn_Dwonload");
+            Click("btn_Download");
             Assert.Equal(result, Status());
             Assert.Equal(result == "Download Failed!" ? "20" : "10", settings.Read("Status"));
         }
@@ -253,16 +253,16 @@ namespace PrbDownloader.Tests
             settings.Write("User_address", WriteHex("firmware.hex", data));
             Link(Plug(port => socat.Kill()));
             Open();
-            Click("btn_Dwonload");
-            Assert.Equal("Download", Find<Button>("btn_Dwonload").Text);
+            Click("btn_Download");
+            Assert.Equal("Download", Find<Button>("btn_Download").Text);
             Assert.Equal("20", settings.Read("Status"));
 
             Link(Plug(null));
-            Click("btn_Dwonload");
+            Click("btn_Download");
             Assert.Equal("No PRBs found!", Status());
 
             Link(boardPort);
-            Click("btn_Dwonload");
+            Click("btn_Download");
             Assert.Equal("Downloaded Successfully", Status());
         }
 
@@ -272,7 +272,7 @@ namespace PrbDownloader.Tests
             string source = WriteHex("firmware.hex-c", data);
             settings.Write("User_address", source);
             Open();
-            Click("btn_Dwonload");
+            Click("btn_Download");
             string[] plain = File.ReadAllLines(source);
             string[] encrypted = File.ReadAllLines(Path.Combine(folder, "firmware.prbhex"));
             Assert.Equal(plain.Select(l => l.Substring(0, 9)), encrypted.Select(l => l.Substring(0, 9)));
@@ -287,9 +287,9 @@ namespace PrbDownloader.Tests
             settings.Write("User_address", WriteHex("firmware.hex-c", data));
             settings.Write("User_Com", "/dev/ttyUSB0");
             Open();
-            Click("btn_Dwonload");
+            Click("btn_Download");
             Find<TextBox>("Lb_Address").Text = Path.Combine(folder, "firmware.prbhex");
-            Click("btn_Dwonload");
+            Click("btn_Download");
             Assert.Equal("Downloaded Successfully", Status());
             Assert.Equal(Flashed(data), File.ReadAllBytes(boardImage));
         }
@@ -336,13 +336,13 @@ namespace PrbDownloader.Tests
         {
             Open();
             Find<TextBox>("Lb_Address").Text = "";
-            Click("btn_Dwonload");
+            Click("btn_Download");
             Assert.Equal("Select a Hex file", Status());
 
             string notHex = Path.Combine(folder, "notes.hex");
             File.WriteAllText(notHex, "not a record\n");
             Find<TextBox>("Lb_Address").Text = notHex;
-            Click("btn_Dwonload");
+            Click("btn_Download");
             Assert.Equal("Select a Hex file", Status());
             Assert.False(File.Exists(boardImage));
         }
@@ -354,20 +354,20 @@ namespace PrbDownloader.Tests
             settings.Write("User_Com", "/dev/ttyUSB9");
             Open();
             ComboBox box = Find<ComboBox>("cmb_com");
-            Click("btn_Dwonload");
+            Click("btn_Download");
             Assert.Equal(Assert.ThrowsAny<Exception>(() => new SerialPort("/dev/ttyUSB9").Open()).Message, Status());
             Assert.Equal("", settings.Read("User_Com"));
             Assert.Equal("Auto Search", box.Text);
 
             byte[] other = data.Reverse().ToArray();
             Find<TextBox>("Lb_Address").Text = WriteHex("other.hex", other);
-            Click("btn_Dwonload");
+            Click("btn_Download");
             Assert.Equal(Flashed(other), File.ReadAllBytes(boardImage));
 
             box.SelectedIndex = 0;
             box.SelectedIndex = -1;
             box.Text = "/dev/ttyACM7";
-            Click("btn_Dwonload");
+            Click("btn_Download");
             Assert.Equal("Select a COM Port", Status());
         }
     }
