@@ -32,8 +32,8 @@ namespace PRB_Downloader
             btn_Download = new System.Windows.Forms.Button();
             groupBox2 = new System.Windows.Forms.GroupBox();
             buttonDefault = new System.Windows.Forms.Button();
-            button1 = new System.Windows.Forms.Button();
-            Lb_Address = new System.Windows.Forms.TextBox();
+            buttonBrowse = new System.Windows.Forms.Button();
+            tb_Address = new System.Windows.Forms.TextBox();
             groupBox1 = new System.Windows.Forms.GroupBox();
             label1 = new System.Windows.Forms.Label();
             label2 = new System.Windows.Forms.Label();
@@ -74,8 +74,8 @@ namespace PRB_Downloader
             // 
             groupBox2.BackColor = System.Drawing.Color.Transparent;
             groupBox2.Controls.Add(buttonDefault);
-            groupBox2.Controls.Add(button1);
-            groupBox2.Controls.Add(Lb_Address);
+            groupBox2.Controls.Add(buttonBrowse);
+            groupBox2.Controls.Add(tb_Address);
             groupBox2.Location = new System.Drawing.Point(11, 9);
             groupBox2.Name = "groupBox2";
             groupBox2.Size = new System.Drawing.Size(468, 53);
@@ -102,31 +102,31 @@ namespace PRB_Downloader
             buttonDefault.UseVisualStyleBackColor = false;
             buttonDefault.Click += new System.EventHandler(this.buttonDefault_Click);
             // 
-            // button1
+            // buttonBrowse
             // 
-            button1.BackColor = System.Drawing.Color.FromArgb(254, 56, 0);
-            button1.FlatAppearance.BorderSize = 0;
-            button1.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
-            button1.Font = new System.Drawing.Font("Calibri", 9F, System.Drawing.FontStyle.Bold);
-            button1.ForeColor = System.Drawing.Color.White;
-            button1.Location = new System.Drawing.Point(298, 20);
-            button1.Name = "button1";
-            button1.Size = new System.Drawing.Size(55, 24);
-            button1.TabIndex = 2;
-            button1.Text = "Browse";
-            button1.UseVisualStyleBackColor = false;
-            button1.Click += new System.EventHandler(this.button1_Click);
+            buttonBrowse.BackColor = System.Drawing.Color.FromArgb(254, 56, 0);
+            buttonBrowse.FlatAppearance.BorderSize = 0;
+            buttonBrowse.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
+            buttonBrowse.Font = new System.Drawing.Font("Calibri", 9F, System.Drawing.FontStyle.Bold);
+            buttonBrowse.ForeColor = System.Drawing.Color.White;
+            buttonBrowse.Location = new System.Drawing.Point(298, 20);
+            buttonBrowse.Name = "buttonBrowse";
+            buttonBrowse.Size = new System.Drawing.Size(55, 24);
+            buttonBrowse.TabIndex = 2;
+            buttonBrowse.Text = "Browse";
+            buttonBrowse.UseVisualStyleBackColor = false;
+            buttonBrowse.Click += new System.EventHandler(this.buttonBrowse_Click);
             // 
-            // Lb_Address
+            // tb_Address
             // 
-            Lb_Address.AllowDrop = true;
-            Lb_Address.Font = new System.Drawing.Font("Calibri", 10F, System.Drawing.FontStyle.Bold);
-            Lb_Address.Location = new System.Drawing.Point(6, 20);
-            Lb_Address.MaxLength = 500;
-            Lb_Address.Name = "Lb_Address";
-            Lb_Address.Size = new System.Drawing.Size(290, 24);
-            Lb_Address.TabIndex = 1;
-            Lb_Address.Text = "PRB HEX file address...";
+            tb_Address.AllowDrop = true;
+            tb_Address.Font = new System.Drawing.Font("Calibri", 10F, System.Drawing.FontStyle.Bold);
+            tb_Address.Location = new System.Drawing.Point(6, 20);
+            tb_Address.MaxLength = 500;
+            tb_Address.Name = "tb_Address";
+            tb_Address.Size = new System.Drawing.Size(290, 24);
+            tb_Address.TabIndex = 1;
+            tb_Address.Text = "PRB HEX file address...";
             // 
             // groupBox1
             // 
@@ -265,7 +265,7 @@ namespace PRB_Downloader
             updatelibrary.Text = "Update PRCLAB Library (Run as Administrator)";
             updatelibrary.UseMnemonic = false;
             updatelibrary.UseVisualStyleBackColor = false;
-            updatelibrary.Click += new System.EventHandler(this.button2_Click);
+            updatelibrary.Click += new System.EventHandler(this.updatelibrary_Click);
             // 
             // PrbForm
             // 
@@ -288,7 +288,7 @@ namespace PRB_Downloader
             RightToLeft = System.Windows.Forms.RightToLeft.No;
             SizeGripStyle = System.Windows.Forms.SizeGripStyle.Hide;
             Text = "PRB Downloader";
-            Load += new System.EventHandler(Form1_Load);
+            Load += new System.EventHandler(PrbForm_Load);
             groupBox2.ResumeLayout(false);
             groupBox2.PerformLayout();
             groupBox1.ResumeLayout(false);
@@ -302,8 +302,8 @@ namespace PRB_Downloader
         #endregion
         private System.Windows.Forms.Button btn_Download;
         private System.Windows.Forms.GroupBox groupBox2;
-        private System.Windows.Forms.Button button1;
-        private System.Windows.Forms.TextBox Lb_Address;
+        private System.Windows.Forms.Button buttonBrowse;
+        private System.Windows.Forms.TextBox tb_Address;
         private System.Windows.Forms.GroupBox groupBox1;
         private System.Windows.Forms.Label label1;
         private System.Windows.Forms.Label label2;

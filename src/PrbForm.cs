@@ -72,19 +72,19 @@ namespace PRB_Downloader
             // failure.
             User_des.ReplaceSubkeyString("PRB DOWNLOADER", "PRCLAB DOWNLOADER 0.1V");
             User_des.Write("Status", "0");
-            Lb_Address.Text = User_des.Read("User_address");
+            tb_Address.Text = User_des.Read("User_address");
 
-            if (Lb_Address.Text == "")
+            if (tb_Address.Text == "")
             {
                 try
                 {
                     // A trailing backslash makes the browse dialog treat this as a folder with an
                     // empty file name.
-                    Lb_Address.Text = Directory.GetCurrentDirectory() + @"\"; // change initial Path
+                    tb_Address.Text = Directory.GetCurrentDirectory() + @"\"; // change initial Path
                 }
                 catch
                 {
-                    Lb_Address.Text = @"C:\";
+                    tb_Address.Text = @"C:\";
                 }
             }
             cmb_com.Items.Clear();
@@ -111,7 +111,7 @@ namespace PRB_Downloader
             return false;
         }
 
-        private void Form1_Load(object sender, EventArgs e)
+        private void PrbForm_Load(object sender, EventArgs e)
         {
             try
             {
@@ -157,14 +157,14 @@ namespace PRB_Downloader
             receiveCOMPortNameFromPRCLAB.BeginInvoke(null, null);
         }
 
-        private void button1_Click(object sender, EventArgs e)
+        private void buttonBrowse_Click(object sender, EventArgs e)
         {
             lfd.FileName = ("*.hex;*.prbhex");
             lfd.InitialDirectory = Directory.GetCurrentDirectory() + @"\";
             string PathTob;
             try
             {
-                PathTob = Lb_Address.Text;
+                PathTob = tb_Address.Text;
                 // An empty text box falls back to the last saved path. If that is empty too,
                 // GetDirectoryName on an empty string throws and the catch leaves the dialog at
                 // its defaults.
@@ -213,8 +213,8 @@ namespace PRB_Downloader
 
         private void lfd_FileOk(object sender, CancelEventArgs e)
         {
-            Lb_Address.Text = lfd.FileName.ToString();
-            User_des.Write("User_address", Lb_Address.Text);
+            tb_Address.Text = lfd.FileName.ToString();
+            User_des.Write("User_address", tb_Address.Text);
         }
 
         private void cmb_com_SelectedIndexChanged(object sender, EventArgs e)
@@ -236,7 +236,7 @@ namespace PRB_Downloader
             {
                 try
                 {
-                    string FileName = Lb_Address.Text;
+                    string FileName = tb_Address.Text;
                     if (FileName == "")
                     {
                         FileName = lfd.FileName;
@@ -268,7 +268,7 @@ namespace PRB_Downloader
                    
                     try
                     {
-                        User_des.Write("User_address", Lb_Address.Text);
+                        User_des.Write("User_address", tb_Address.Text);
                         Ex_Flash.Clear();
                         // loop till end of the file
                         while (true)
@@ -723,7 +723,7 @@ namespace PRB_Downloader
             return _status;
         }
 
-        private void button2_Click(object sender, EventArgs e)
+        private void updatelibrary_Click(object sender, EventArgs e)
         {
             // The library is copied into the companion tool's shared data folder, which usually
             // needs administrator rights to write.
@@ -774,14 +774,14 @@ namespace PRB_Downloader
                 // reported.
                 if (update_PrbFirmwareFolder())
                 {
-                    Lb_Address.Text = firmwarePath;
-                    User_des.Write("User_address", Lb_Address.Text);
+                    tb_Address.Text = firmwarePath;
+                    User_des.Write("User_address", tb_Address.Text);
                 }
             }
             catch
             {
 
-                Lb_Address.Text = @"C:\";
+                tb_Address.Text = @"C:\";
             }
         }
 
@@ -794,7 +794,7 @@ namespace PRB_Downloader
             cmb_com.Items.AddRange(SerialPort.GetPortNames());
 
             _cnt = 0;
-            if (Lb_Address.Text != "")
+            if (tb_Address.Text != "")
             {
                 Open_filehex();
             }

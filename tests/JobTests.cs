@@ -146,7 +146,7 @@ namespace PrbDownloader.Tests
             settings.Write("User_Com", "/dev/ttyUSB0");
             settings.Write("Status", "20");
             Open();
-            Assert.Equal("/firmware/robot.hex", Find<TextBox>("Lb_Address").Text);
+            Assert.Equal("/firmware/robot.hex", Find<TextBox>("tb_Address").Text);
             Assert.Equal("/dev/ttyUSB0", Find<ComboBox>("cmb_com").Text);
             Assert.Equal("PRB Downloader 0.1.0.0", form.Text);
             Assert.Equal("0", settings.Read("Status"));
@@ -171,9 +171,9 @@ namespace PrbDownloader.Tests
                 dialog.Controls.OfType<Button>().Single(b => b.Text == "Open").PerformClick();
             };
             timer.Start();
-            Click("button1");
+            Click("buttonBrowse");
             Assert.Equal("saved.hex", shownName);
-            Assert.Equal(chosen, Find<TextBox>("Lb_Address").Text);
+            Assert.Equal(chosen, Find<TextBox>("tb_Address").Text);
             Assert.Equal(chosen, settings.Read("User_address"));
         }
 
@@ -182,7 +182,7 @@ namespace PrbDownloader.Tests
         {
             Open();
             Click("buttonDefault");
-            string shown = Find<TextBox>("Lb_Address").Text;
+            string shown = Find<TextBox>("tb_Address").Text;
             Assert.EndsWith("prb-firmware.prbhex", shown);
             Assert.True(File.Exists(shown));
             Assert.Equal(shown, settings.Read("User_address"));
@@ -288,7 +288,7 @@ namespace PrbDownloader.Tests
             settings.Write("User_Com", "/dev/ttyUSB0");
             Open();
             Click("btn_Download");
-            Find<TextBox>("Lb_Address").Text = Path.Combine(folder, "firmware.prbhex");
+            Find<TextBox>("tb_Address").Text = Path.Combine(folder, "firmware.prbhex");
             Click("btn_Download");
             Assert.Equal("Downloaded Successfully", Status());
             Assert.Equal(Flashed(data), File.ReadAllBytes(boardImage));
@@ -335,13 +335,13 @@ namespace PrbDownloader.Tests
         public void Download_RefusesAnEmptyPath_AndAFileThatIsNotHex()
         {
             Open();
-            Find<TextBox>("Lb_Address").Text = "";
+            Find<TextBox>("tb_Address").Text = "";
             Click("btn_Download");
             Assert.Equal("Select a Hex file", Status());
 
             string notHex = Path.Combine(folder, "notes.hex");
             File.WriteAllText(notHex, "not a record\n");
-            Find<TextBox>("Lb_Address").Text = notHex;
+            Find<TextBox>("tb_Address").Text = notHex;
             Click("btn_Download");
             Assert.Equal("Select a Hex file", Status());
             Assert.False(File.Exists(boardImage));
@@ -360,7 +360,7 @@ namespace PrbDownloader.Tests
             Assert.Equal("Auto Search", box.Text);
 
             byte[] other = data.Reverse().ToArray();
-            Find<TextBox>("Lb_Address").Text = WriteHex("other.hex", other);
+            Find<TextBox>("tb_Address").Text = WriteHex("other.hex", other);
             Click("btn_Download");
             Assert.Equal(Flashed(other), File.ReadAllBytes(boardImage));
 
