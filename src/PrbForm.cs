@@ -17,7 +17,7 @@ namespace PRB_Downloader
         /// Parses one record per Read call; _HexRead checks a null result to detect end of file.
         /// </summary>
         private IntelHex _Hex = new IntelHex();
-        private Utility.ModifyRegistry.ModifyRegistry User_des = new Utility.ModifyRegistry.ModifyRegistry();
+        private Utility.ModifyRegistry.ModifyRegistry registry = new Utility.ModifyRegistry.ModifyRegistry();
 
         /// <summary>
         /// Scratch bytes for single-byte writes. Index 0 holds the sync echo and the page count's
@@ -29,15 +29,15 @@ namespace PRB_Downloader
         /// One flash page. The download always sends exactly 256 bytes per page, so this size must
         /// match the page length in _Download.
         /// </summary>
-        private byte[] _ftmp = new byte[256];
+        private byte[] _pageData = new byte[256];
         /// <summary>
         /// Every data byte of the file in file order, already decrypted. _cnt counts its bytes and
         /// onFinish clears it.
         /// </summary>
         private List<byte> Ex_Flash = new List<byte>();
-        private StreamReader _PSR;
-        private StreamWriter _PSW;
-        IntelHexStructure _Sreturn;
+        private StreamReader _hexReader;
+        private StreamWriter _prbhexWriter;
+        IntelHexStructure _record;
 
         private string[] _com = new string[10];
         public SerialPort SD_Com;
@@ -46,18 +46,18 @@ namespace PRB_Downloader
         /// _status, once set by Ping, stays true until onFinish or an error path clears it, so one
         /// good reply marks the port's later pings as found too.
         /// </summary>
-        private bool _status = false, _btmp = false, finish = false;
-        bool Incomplete = false, _Incomplete = false;
+        private bool _status = false, _found = false, finish = false;
+        bool Incomplete = false, _syncFailed = false;
         private byte _numOfRetries = 0;
 
         bool downloadStartedByPRCLAB;
         private byte _inp;
         private byte Try_Num = 2;
         /// <summary>
-        /// _cnt is the number of loaded data bytes and _P_num is _cnt / 256. _Start clears _cnt, so
+        /// _cnt is the number of loaded data bytes and _lastPage is _cnt / 256. _Start clears _cnt, so
         /// every start reads the file again.
         /// </summary>
-        private int _cnt, _kk, P_num, _P_num, _num;
+        private int _cnt, _padStart, pageNum, _lastPage, _comIndex;
         private byte state;
         string firmwarePath;
 
@@ -70,9 +70,9 @@ namespace PRB_Downloader
             // The companion tool and this form talk through this registry key. "Download" = "1"
             // requests a start, and "Status" reports 0 idle, 5 downloading, 10 success and 20
             // failure.
-            User_des.ReplaceSubkeyString("PRB DOWNLOADER", "PRCLAB DOWNLOADER 0.1V");
-            User_des.Write("Status", "0");
-            tb_Address.Text = User_des.Read("User_address");
+            registry.ReplaceSubkeyString("PRB DOWNLOADER", "PRCLAB DOWNLOADER 0.1V");
+            registry.Write("Status", "0");
+            tb_Address.Text = registry.Read("User_address");
 
             if (tb_Address.Text == "")
             {
@@ -88,14 +88,14 @@ namespace PRB_Downloader
                 }
             }
             cmb_com.Items.Clear();
-            cmb_com.Text = User_des.Read("User_Com");
+            cmb_com.Text = registry.Read("User_Com");
             if (cmb_com.Text == "")
             {
                 cmb_com.Text = "Auto Search";
             }
             cmb_com.Items.Add("Auto Search");
             // The saved port is listed next to "Auto Search" even when that port no longer exists.
-            cmb_com.Items.Add((User_des.Read("User_Com") ?? ""));
+            cmb_com.Items.Add((registry.Read("User_Com") ?? ""));
             
         }
 
@@ -129,7 +129,7 @@ namespace PRB_Downloader
             // request from the companion tool. Invoke moves the check and the whole download onto
             // the UI thread, and the empty catch absorbs the failures Invoke throws while the form
             // is closing.
-            Action receiveCOMPortNameFromPRCLAB = () =>
+            Action receiveDownloadRequestFromPRCLAB = () =>
             {
                 while (true)
                 {
@@ -137,12 +137,12 @@ namespace PRB_Downloader
                     {
                         Invoke(new Action(() =>
                             {
-                                if (User_des.Read("Download") == "1")
+                                if (registry.Read("Download") == "1")
                                 {
                                     // The flag is cleared before the download starts, so one
                                     // request starts exactly one download even though _Start
                                     // blocks the UI thread for a long time.
-                                    User_des.Write("Download", "0");
+                                    registry.Write("Download", "0");
                                     downloadStartedByPRCLAB = true;
                                     _Start();
                                 }
@@ -154,33 +154,33 @@ namespace PRB_Downloader
                 }
             };
 
-            receiveCOMPortNameFromPRCLAB.BeginInvoke(null, null);
+            receiveDownloadRequestFromPRCLAB.BeginInvoke(null, null);
         }
 
         private void buttonBrowse_Click(object sender, EventArgs e)
         {
             lfd.FileName = ("*.hex;*.prbhex");
             lfd.InitialDirectory = Directory.GetCurrentDirectory() + @"\";
-            string PathTob;
+            string path;
             try
             {
-                PathTob = tb_Address.Text;
+                path = tb_Address.Text;
                 // An empty text box falls back to the last saved path. If that is empty too,
                 // GetDirectoryName on an empty string throws and the catch leaves the dialog at
                 // its defaults.
-                if (PathTob == null || PathTob == "")
-                    PathTob = User_des.Read("User_address");
-                if (PathTob == null || PathTob == "")
+                if (path == null || path == "")
+                    path = registry.Read("User_address");
+                if (path == null || path == "")
                 {
                     lfd.InitialDirectory = Directory.GetCurrentDirectory();
                 }
-                lfd.FileName = Path.GetFileName(PathTob);
-                lfd.InitialDirectory = Path.GetDirectoryName(PathTob);
+                lfd.FileName = Path.GetFileName(path);
+                lfd.InitialDirectory = Path.GetDirectoryName(path);
               
             }
             catch
             {
-                PathTob = @"C:\" + "*.hex";
+                path = @"C:\" + "*.hex";
             }
             lfd.ShowDialog();
             
@@ -190,7 +190,7 @@ namespace PRB_Downloader
         {
             // With no saved port, the list is "Auto Search" plus the live ports. With one, the
             // saved port comes first.
-            if (string.IsNullOrEmpty(User_des.Read("User_Com")))
+            if (string.IsNullOrEmpty(registry.Read("User_Com")))
             {                
                 cmb_com.Items.Clear();
                 cmb_com.Items.Add("Auto Search");
@@ -199,7 +199,7 @@ namespace PRB_Downloader
             else
             {   
                 cmb_com.Items.Clear();
-                cmb_com.Items.Add((User_des.Read("User_Com") ?? ""));
+                cmb_com.Items.Add((registry.Read("User_Com") ?? ""));
                 cmb_com.Items.Add("Auto Search");
                 cmb_com.Items.AddRange(SerialPort.GetPortNames());
             }
@@ -214,14 +214,14 @@ namespace PRB_Downloader
         private void lfd_FileOk(object sender, CancelEventArgs e)
         {
             tb_Address.Text = lfd.FileName.ToString();
-            User_des.Write("User_address", tb_Address.Text);
+            registry.Write("User_address", tb_Address.Text);
         }
 
         private void cmb_com_SelectedIndexChanged(object sender, EventArgs e)
         {
             // -1 means nothing is selected in the list. _Start refuses a typed port name in that
             // state.
-            _num = cmb_com.SelectedIndex;
+            _comIndex = cmb_com.SelectedIndex;
         }
 
         /// <summary>
@@ -241,7 +241,7 @@ namespace PRB_Downloader
                     {
                         FileName = lfd.FileName;
                     }
-                    _PSR = new StreamReader(FileName);
+                    _hexReader = new StreamReader(FileName);
                     string fileExtension = Path.GetExtension(FileName).ToLower();
 
                     // All three flags are reset before each load so a mode from the previous file
@@ -256,7 +256,7 @@ namespace PRB_Downloader
                         // The copy replaces any existing file with the same name and ".prbhex"
                         // extension.
                         FileName = Path.ChangeExtension(FileName, "prbhex");
-                        _PSW = new StreamWriter(FileName);
+                        _prbhexWriter = new StreamWriter(FileName);
                     }
                     else if (fileExtension != ".hex")
                     {
@@ -268,23 +268,23 @@ namespace PRB_Downloader
                    
                     try
                     {
-                        User_des.Write("User_address", tb_Address.Text);
+                        registry.Write("User_address", tb_Address.Text);
                         Ex_Flash.Clear();
                         // loop till end of the file
                         while (true)
                         {
                            _HexRead();
-                            if (_Sreturn == null)
+                            if (_record == null)
                             {
                                 // In encryptor mode, reaching end of file ends the whole job here.
                                 // onFinish reports success and clears the loaded data, so nothing
                                 // is flashed.
                                 if (encryptorMode)
                                 {
-                                    if (_PSW != null)
+                                    if (_prbhexWriter != null)
                                     {
-                                        _PSW.Close();
-                                        _PSW = null;
+                                        _prbhexWriter.Close();
+                                        _prbhexWriter = null;
                                     }
                                     finish = true;
                                     onFinish();
@@ -293,43 +293,43 @@ namespace PRB_Downloader
                             }
                             lfd.Dispose();
                         }
-                        // Integer division gives the number of full pages. _Download sends _P_num
+                        // Integer division gives the number of full pages. _Download sends _lastPage
                         // + 1 pages, so a partial page is always included. For example, 1000 bytes
-                        // give _P_num = 3 and pages 0 to 3.
-                        _P_num = _cnt / 256;
-                        if (_PSR != null)
+                        // give _lastPage = 3 and pages 0 to 3.
+                        _lastPage = _cnt / 256;
+                        if (_hexReader != null)
                         {
-                            _PSR.Close();
-                            _PSR = null;
+                            _hexReader.Close();
+                            _hexReader = null;
                         }
                     }
                     catch (Exception e)
                     {
                         MessageBox.Show(e.Message);
-                        if (_PSR != null)
+                        if (_hexReader != null)
                         {
-                            _PSR.Close();
-                            _PSR = null;
+                            _hexReader.Close();
+                            _hexReader = null;
                         }
-                        if (_PSW != null)
+                        if (_prbhexWriter != null)
                         {
-                            _PSW.Close();
-                            _PSW = null;
+                            _prbhexWriter.Close();
+                            _prbhexWriter = null;
                         }
                     }
                 }
                 catch (Exception e)
                 {
                     MessageBox.Show(e.Message);
-                    if (_PSR != null)
+                    if (_hexReader != null)
                     {
-                        _PSR.Close();
-                        _PSR = null;
+                        _hexReader.Close();
+                        _hexReader = null;
                     }
-                    if (_PSW != null)
+                    if (_prbhexWriter != null)
                     {
-                        _PSW.Close();
-                        _PSW = null;
+                        _prbhexWriter.Close();
+                        _prbhexWriter = null;
                     }
                 }
             }
@@ -345,44 +345,44 @@ namespace PRB_Downloader
         {
             // Each call consumes one record. A null result means end of file or an unreadable
             // record, and the first record failing means the file is rejected.
-            _Sreturn = _Hex.Read(_PSR);
-            if (_Sreturn == null && _cnt == 0)
+            _record = _Hex.Read(_hexReader);
+            if (_record == null && _cnt == 0)
             {
                 tb_status.BackColor = System.Drawing.Color.DarkTurquoise;
                 tb_status.Text = "Incorrect Hex file";
                 return;
             }
-            else if (_Sreturn == null && _cnt != 0)
+            else if (_record == null && _cnt != 0)
             {
                 tb_status.BackColor = System.Drawing.Color.DeepSkyBlue;
                 tb_status.Text = "File Loaded";
                 return;
             }
-            else if (_Sreturn.type == 0)
+            else if (_record.type == 0)
             {
                 // Only data records (type 0) add bytes. Other record types are neither counted nor
                 // stored, so addresses are ignored and the bytes are packed one after another.
-                for (byte foo = 0; foo < _Sreturn.dataLen; foo++)
+                for (byte i = 0; i < _record.dataLen; i++)
                 {
                     if(decryptorMode)
-                        _Sreturn.data[foo] ^= (byte)((_cnt ^ 2 + foo) % 256);    // Decrypt
+                        _record.data[i] ^= (byte)((_cnt ^ 2 + i) % 256);    // Decrypt
 
                     // The stored byte is taken between the decrypt and encrypt steps, so Ex_Flash
                     // always holds plain bytes.
-                    Ex_Flash.Add(_Sreturn.data[foo]);
+                    Ex_Flash.Add(_record.data[i]);
 
                     if(encryptorMode)
-                        _Sreturn.data[foo] ^= (byte)((_cnt ^ 2 + foo) % 256);    // Encrypt
+                        _record.data[i] ^= (byte)((_cnt ^ 2 + i) % 256);    // Encrypt
                 }
-                _cnt = _cnt + _Sreturn.dataLen;
+                _cnt = _cnt + _record.dataLen;
             }
             // Every record, including non-data records and the end record, is written to the copy.
             // Only data records are replaced with their encrypted bytes first.
             if (encryptorMode)
             {
-                if (_Sreturn.type == 0)
-                    _Hex.NewRecord(_Sreturn.type, _Sreturn.address, _Sreturn.data, _Sreturn.dataLen);
-                _Hex.Write(_PSW);
+                if (_record.type == 0)
+                    _Hex.NewRecord(_record.type, _record.address, _record.data, _record.dataLen);
+                _Hex.Write(_prbhexWriter);
             }
                
         }
@@ -413,14 +413,14 @@ namespace PRB_Downloader
                 tb_status.Text = ex.Message;
                 cmb_com.Text = "Auto Search";
                 // A failed open clears the saved port, so the next run goes back to auto search.
-                User_des.Write("User_Com", "");
+                registry.Write("User_Com", "");
                 // Also after a port lost during the download, the port is closed, the button freed
                 // and the failure reported, so the next run can start.
                 SD_Com.Close();
                 btn_Download.Text = "Download";
                 btn_Download.Enabled = true;
-                User_des.Write("Status", "20");
-                _status = false; _btmp = false;
+                registry.Write("Status", "20");
+                _status = false; _found = false;
                 System.Console.Beep();
             }
         }
@@ -435,15 +435,15 @@ namespace PRB_Downloader
                 // bytes.
                 SD_Com.ReadExisting();
                 SD_Com.DiscardOutBuffer();
-                User_des.Write("Status", "5");
+                registry.Write("Status", "5");
                 // cmb_com.Text was set to the opened port, so a successful open remembers it for
                 // next time.
-                User_des.Write("User_Com", cmb_com.Text);
+                registry.Write("User_Com", cmb_com.Text);
                 btn_Download.Enabled = false;
                 progressBar1.Step = 1;
-                // Value is set to page numbers 0 to _P_num, so Maximum equals the last page
+                // Value is set to page numbers 0 to _lastPage, so Maximum equals the last page
                 // number.
-                progressBar1.Maximum = _P_num;
+                progressBar1.Maximum = _lastPage;
                 do
                 {
                     // state 0: SYNC SD Programmer
@@ -490,12 +490,12 @@ namespace PRB_Downloader
                                 break;
                             }
                         }
-                        // Four timeouts abort with _Incomplete. onFinish then resets state but
+                        // Four timeouts abort with _syncFailed. onFinish then resets state but
                         // does not show the failure message, which depends on Incomplete.
                         if (_numOfRetries >= 4)
                         {
                             _numOfRetries = 0;
-                            _Incomplete = true;
+                            _syncFailed = true;
                             break;
                         }
                     }
@@ -527,8 +527,8 @@ namespace PRB_Downloader
 
                             // The page count's high byte is kept in _data[4] and sent after every
                             // page, not here. Only the low byte goes out now.
-                            _data[4] = (byte)(_P_num >> 8);
-                            _data[0] = (byte)_P_num;
+                            _data[4] = (byte)(_lastPage >> 8);
+                            _data[0] = (byte)_lastPage;
 
                             // Bit 7 of _data[1] is set when the last page is not encrypted. _data
                             // is never cleared, so the bit stays set across later downloads.
@@ -545,7 +545,7 @@ namespace PRB_Downloader
                     // state 5: read 0x3f
                     if (state == 5)
                     {
-                        byte[] _inck = new byte[7];
+                        byte[] _reply = new byte[7];
                         SD_Com.ReadTimeout = 1000;
                         // Reads up to 7 bytes and looks for 0x3f among them. A timeout before 0x3f
                         // sends the handshake back to sync.
@@ -554,7 +554,7 @@ namespace PRB_Downloader
                             try
                             {
                                 _inp = (byte)SD_Com.ReadByte();
-                                _inck[i] = _inp;
+                                _reply[i] = _inp;
                                 if (_inp == 0x3f)
                                 {
                                     state = 6;
@@ -579,39 +579,39 @@ namespace PRB_Downloader
                         System.Console.Beep();
                         try
                         {
-                            P_num = 0;
-                            // Sends pages 0 to _P_num inclusive. Each page is the page number's
+                            pageNum = 0;
+                            // Sends pages 0 to _lastPage inclusive. Each page is the page number's
                             // high and low bytes, 256 data bytes, and the page count's high byte,
                             // followed by one reply byte.
-                            while (P_num < (_P_num + 1))
+                            while (pageNum < (_lastPage + 1))
                             {
                                 for (int i = 0; i < 256; i++)
                                 {
-                                    int addressInFlash = P_num * 256 + i;
-                                    // Stops at the end of the data. The rest of _ftmp keeps old
+                                    int addressInFlash = pageNum * 256 + i;
+                                    // Stops at the end of the data. The rest of _pageData keeps old
                                     // contents until the last-page padding below.
                                     if (addressInFlash >= _cnt)
                                         break;
-                                    _ftmp[i] = Ex_Flash[addressInFlash];
+                                    _pageData[i] = Ex_Flash[addressInFlash];
                                 }
-                                if (P_num == _P_num)
+                                if (pageNum == _lastPage)
                                 {
                                     // Padding starts at the first unused byte of the last page.
-                                    // For 1000 bytes, _kk is 232 and bytes 232 to 255 become 0xFF.
-                                    // When _cnt is a multiple of 256, _kk is 0 and the last page
+                                    // For 1000 bytes, _padStart is 232 and bytes 232 to 255 become 0xFF.
+                                    // When _cnt is a multiple of 256, _padStart is 0 and the last page
                                     // is all padding.
-                                    _kk = _cnt % 256;
-                                    for (int i = _kk; i < 256; i++)
+                                    _padStart = _cnt % 256;
+                                    for (int i = _padStart; i < 256; i++)
                                     {
-                                        _ftmp[i] = 255;
+                                        _pageData[i] = 255;
                                         if (encryptLastPage)
-                                            _ftmp[i] = (byte)(_ftmp[i] ^ i);
+                                            _pageData[i] = (byte)(_pageData[i] ^ i);
                                     }
                                 }
                                 try
                                 {
-                                    _data[2] = (byte)(P_num >> 8);
-                                    _data[3] = (byte)P_num;
+                                    _data[2] = (byte)(pageNum >> 8);
+                                    _data[3] = (byte)pageNum;
                                     SD_Com.Write(_data, 2, 1);
                                     SD_Com.Write(_data, 3, 1);
                                 }
@@ -625,7 +625,7 @@ namespace PRB_Downloader
                                 }
                                 try
                                 {
-                                    SD_Com.Write(_ftmp, 0, 256); // send data
+                                    SD_Com.Write(_pageData, 0, 256); // send data
                                 }
                                 catch
                                 {
@@ -652,7 +652,7 @@ namespace PRB_Downloader
                                     _inp = (byte)SD_Com.ReadByte();
                                     // The progress bar advances only after the board replies to
                                     // each page.
-                                    progressBar1.Value = P_num;
+                                    progressBar1.Value = pageNum;
                                 }
                                 catch
                                 {
@@ -665,18 +665,18 @@ namespace PRB_Downloader
                                 // 0x7e after the last page confirms success, and the host answers
                                 // with two 0xFF bytes. Any other reply moves to the next page, and
                                 // after the last page it ends the download as failed.
-                                if (_inp == 0x7e && P_num == _P_num) // 2 times for download Confirmation
+                                if (_inp == 0x7e && pageNum == _lastPage) // 2 times for download Confirmation
                                 {
                                     _data[9] = 0xff;
                                     SD_Com.Write(_data, 9, 1);
                                     SD_Com.Write(_data, 9, 1);
-                                    P_num = 0;
+                                    pageNum = 0;
                                     finish = true;
                                     break;
                                 }
                                 else
                                 {
-                                    P_num++;
+                                    pageNum++;
                                 }
                             }
                             Incomplete = !finish;
@@ -775,7 +775,7 @@ namespace PRB_Downloader
                 if (update_PrbFirmwareFolder())
                 {
                     tb_Address.Text = firmwarePath;
-                    User_des.Write("User_address", tb_Address.Text);
+                    registry.Write("User_address", tb_Address.Text);
                 }
             }
             catch
@@ -821,19 +821,19 @@ namespace PRB_Downloader
                             }
                             try
                             {
-                                int kk = _com.Length;
+                                int portIndex = _com.Length;
                                 // Ports are tried from the last one listed to the first. Each is
                                 // tried Try_Num times and closed again. Only the name of the first
                                 // port that answers is kept and reopened for the download.
-                                while (kk > 0)
+                                while (portIndex > 0)
                                 {
-                                    kk--;
+                                    portIndex--;
                                     if (SD_Com != null)
                                     {
                                         SD_Com.Close();
                                         SD_Com = null;
                                     }
-                                    SD_Com = new SerialPort(_com[kk], Convert.ToInt32(115200));
+                                    SD_Com = new SerialPort(_com[portIndex], Convert.ToInt32(115200));
 
                                     if (SD_Com != null)
                                     {
@@ -841,16 +841,16 @@ namespace PRB_Downloader
 
                                         if (!SD_Com.IsOpen)
                                         {
-                                            for (byte foo = 0; foo < Try_Num; foo++)
+                                            for (byte tryNum = 0; tryNum < Try_Num; tryNum++)
                                             {
                                                 Thread.Sleep(100);
                                                 try
                                                 {
                                                     SD_Com.ReadTimeout = 100;
                                                     SD_Com.Open();
-                                                    _btmp = Ping();
+                                                    _found = Ping();
                                                     Thread.Sleep(1);
-                                                    if (_btmp)
+                                                    if (_found)
                                                     {
                                                         cmb_com.Text = SD_Com.PortName.ToString();
                                                     }
@@ -871,12 +871,12 @@ namespace PRB_Downloader
                                         }
                                     }
                                     Thread.Sleep(1);
-                                    if (_btmp)
+                                    if (_found)
                                     {
                                         break;
                                     }
                                 }
-                                if (_btmp)
+                                if (_found)
                                 {
                                     OpenComPortAndDownload();
                                 }
@@ -892,13 +892,13 @@ namespace PRB_Downloader
                                 tb_status.Text = ("Check Connection!");
                                 cmb_com.Text = "Auto Search";
                                 state = 0;
-                                _kk = 0;
+                                _padStart = 0;
                                 _cnt = 0;
-                                _P_num = 0;
+                                _lastPage = 0;
                                 finish = false;
                                 System.Console.Beep();
                                 _status = false;
-                                _btmp = false;
+                                _found = false;
                                 Incomplete = false;
                                 // SD_Com can be null here if the exception came before a port was
                                 // created.
@@ -913,7 +913,7 @@ namespace PRB_Downloader
                         {
                             // A typed name with nothing selected in the list is refused, even if
                             // the name is valid.
-                            if (_num == -1)
+                            if (_comIndex == -1)
                             {
                                 tb_status.BackColor = System.Drawing.Color.DarkTurquoise;
                                 tb_status.Text = ("Select a COM Port");
@@ -965,12 +965,12 @@ namespace PRB_Downloader
             Ex_Flash.Clear();
             // Port and counters are reset only when a result is known. Otherwise _cnt is left as
             // it was while Ex_Flash is already empty.
-            if (_Incomplete || Incomplete || finish)
+            if (_syncFailed || Incomplete || finish)
             {
                 
-                cmb_com.Text = User_des.Read("User_Com");
-                state = 0; _kk = 0; _cnt = 0; _P_num = 0; _Incomplete = false;
-                _status = false; _btmp = false;
+                cmb_com.Text = registry.Read("User_Com");
+                state = 0; _padStart = 0; _cnt = 0; _lastPage = 0; _syncFailed = false;
+                _status = false; _found = false;
                 if (SD_Com != null)
                 {
                     SD_Com.Close();
@@ -984,7 +984,7 @@ namespace PRB_Downloader
                 tb_status.BackColor = System.Drawing.Color.DarkOrchid;
                 tb_status.Text = ("Download Failed!");
                 System.Console.Beep();
-                User_des.Write("Status", "20");
+                registry.Write("Status", "20");
             }
             if (finish)
             {
@@ -992,7 +992,7 @@ namespace PRB_Downloader
                 tb_status.BackColor = System.Drawing.Color.MediumSlateBlue;
                 tb_status.Text = ("Downloaded Successfully");
                 System.Console.Beep();
-                User_des.Write("Status", "10");
+                registry.Write("Status", "10");
                 if (downloadStartedByPRCLAB)
                     Application.Exit();
             }
