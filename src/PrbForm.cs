@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using System.IO.Ports;
-using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using System.Reflection;
@@ -95,7 +94,7 @@ namespace PRB_Downloader
             }
             cmb_com.Items.Add("Auto Search");
             // The saved port is listed next to "Auto Search" even when that port no longer exists.
-            cmb_com.Items.Add((registry.Read("User_Com") ?? ""));
+            cmb_com.Items.Add(registry.Read("User_Com") ?? "");
             
         }
 
@@ -199,7 +198,7 @@ namespace PRB_Downloader
             else
             {   
                 cmb_com.Items.Clear();
-                cmb_com.Items.Add((registry.Read("User_Com") ?? ""));
+                cmb_com.Items.Add(registry.Read("User_Com") ?? "");
                 cmb_com.Items.Add("Auto Search");
                 cmb_com.Items.AddRange(SerialPort.GetPortNames());
             }
@@ -213,7 +212,7 @@ namespace PRB_Downloader
 
         private void lfd_FileOk(object sender, CancelEventArgs e)
         {
-            tb_Address.Text = lfd.FileName.ToString();
+            tb_Address.Text = lfd.FileName;
             registry.Write("User_address", tb_Address.Text);
         }
 
@@ -391,7 +390,7 @@ namespace PRB_Downloader
         {
             try
             {
-                cmb_com.Text = SD_Com.PortName.ToString();
+                cmb_com.Text = SD_Com.PortName;
                 // A short timeout keeps the sync loop fast. State 5 raises it to 1000 ms.
                 SD_Com.ReadTimeout = 100;
                 SD_Com.Open();
@@ -749,17 +748,17 @@ namespace PRB_Downloader
                     tb_status.BackColor = System.Drawing.Color.DarkTurquoise;
                     // Matches the English message text for an access error, so the hint appears
                     // only when the system language is English.
-                    if (ex.Message.ToString().StartsWith("Access to the path"))
+                    if (ex.Message.StartsWith("Access to the path"))
                         tb_status.Text = "Run as Administrator (No Access)";
                     else
-                        tb_status.Text = ex.Message.ToString();
+                        tb_status.Text = ex.Message;
                     System.Console.Beep();
                 }
             }
             catch (Exception ex)
             {      
                 tb_status.BackColor = System.Drawing.Color.DarkTurquoise;
-                tb_status.Text = ex.Message.ToString();
+                tb_status.Text = ex.Message;
                 System.Console.Beep();
             }
             // Beeps on every path, so a failure beeps twice.
@@ -813,7 +812,7 @@ namespace PRB_Downloader
                             tb_status.BackColor = System.Drawing.Color.DarkSlateBlue;
                             tb_status.Text = ("Searching for PRB...");
                             _com = SerialPort.GetPortNames();
-                            if (_com.Count() == 0)
+                            if (_com.Length == 0)
                             {
                                 tb_status.BackColor = System.Drawing.Color.DarkSalmon;
                                 tb_status.Text = ("Connect PRB to PC");
@@ -833,7 +832,7 @@ namespace PRB_Downloader
                                         SD_Com.Close();
                                         SD_Com = null;
                                     }
-                                    SD_Com = new SerialPort(_com[portIndex], Convert.ToInt32(115200));
+                                    SD_Com = new SerialPort(_com[portIndex], 115200);
 
                                     if (SD_Com != null)
                                     {
@@ -852,7 +851,7 @@ namespace PRB_Downloader
                                                     Thread.Sleep(1);
                                                     if (_found)
                                                     {
-                                                        cmb_com.Text = SD_Com.PortName.ToString();
+                                                        cmb_com.Text = SD_Com.PortName;
                                                     }
                                                     // DTR is lowered before closing, so the next open
                                                     // raises it again.
@@ -863,7 +862,7 @@ namespace PRB_Downloader
                                                 catch (Exception ex)
                                                 {
                                                     tb_status.BackColor = System.Drawing.Color.DarkTurquoise;
-                                                    tb_status.Text = ex.Message.ToString();
+                                                    tb_status.Text = ex.Message;
                                                     System.Console.Beep();
                                                     break;
                                                 }
@@ -926,7 +925,7 @@ namespace PRB_Downloader
                                 SD_Com = null;
                             }
 
-                            SD_Com = new SerialPort(cmb_com.Text, Convert.ToInt32(115200));
+                            SD_Com = new SerialPort(cmb_com.Text, 115200);
 
                             if (!SD_Com.IsOpen)
                             {
